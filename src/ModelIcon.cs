@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Has no members, so it adds no behaviour to its object.
+/// </summary>
+public class ModelIcon : MonoBehaviour
+{
+}
