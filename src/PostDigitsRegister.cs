@@ -61,7 +61,7 @@ public class PostDigitsRegister : MonoBehaviour
                 }
                 else
                 {
-                    Temp temp = Temp.me;
+                    var temp = Temp.me;
                     temp.username = usernameIF.text;
                     temp.firstname = firstnameIF.text;
                     temp.lastname = lastnameIF.text;

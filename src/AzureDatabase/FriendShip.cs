@@ -6,6 +6,7 @@ namespace AzureDatabase
     [Serializable]
     public class Friendship : AppServiceObjectBase
     {
+        public string id;
         public string firstuser;
         public string seconduser;
         /// <summary>
