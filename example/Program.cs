@@ -34,14 +34,15 @@ public static class Program
 	}
 
 	/// <summary>
-	/// The first scene's objects with their serialized fields, as the scene holds them.
+	/// The first scene's objects with their serialized fields, as the scene holds them; its services
+	/// are kept across scene loads.
 	/// </summary>
 	public static void BuildFirstScene()
 	{
-		new GameObject("AzureService").AddComponent<AzureService>();
-		new GameObject("InternetConnection").AddComponent<InternetConnection>();
-		new GameObject("PushNotifications").AddComponent<PushNotifications>();
-		new GameObject("CustomizationUpdater").AddComponent<CustomizationUpdater>();
+		new GameObject("AzureService").AddComponent<AzureService>().gameObject.AddComponent<DontDestroyOnLoad>();
+		new GameObject("InternetConnection").AddComponent<InternetConnection>().gameObject.AddComponent<DontDestroyOnLoad>();
+		new GameObject("PushNotifications").AddComponent<PushNotifications>().gameObject.AddComponent<DontDestroyOnLoad>();
+		new GameObject("CustomizationUpdater").AddComponent<CustomizationUpdater>().gameObject.AddComponent<DontDestroyOnLoad>();
 
 		GameObject loadingPrefab = Engine.Prefab("Loading");
 		GameObject spinner = new GameObject("Spinner");

@@ -41,14 +41,11 @@ public class AvatarManagement : MonoBehaviour
     public GameObject beardsButton;
     public GameObject glassesButton;
 
-    bool avatarScreen;
-
     void Start()
     {
         if (SceneManager.GetActiveScene().name == "Avatar")
         {
             SetUser(Temp.me);
-            avatarScreen = true;
             customizationManager.GenerateLists();
         }
     }
@@ -63,9 +60,6 @@ public class AvatarManagement : MonoBehaviour
         ShowGender(femaleParent, maleParent, Gender.FEMALE);
     }
 
-    /// <summary>
-    /// On the avatar screen the menus are rebuilt, so their icons dress the gender now shown.
-    /// </summary>
     void ShowGender(GameObject shown, GameObject hidden, Gender gender)
     {
         hidden.SetActive(false);
@@ -74,10 +68,6 @@ public class AvatarManagement : MonoBehaviour
         if (currentUser != null)
         {
             currentUser.customization.gender = gender;
-        }
-        if (avatarScreen)
-        {
-            customizationManager.GenerateLists();
         }
     }
 

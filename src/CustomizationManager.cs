@@ -825,7 +825,7 @@ public class CustomizationManager : MonoBehaviour
                     else
                         lastTopName = tops[0].name;
 
-                    SetActive(tops, lastTopName);
+                    SetItem(CustomItem.Type.TOP, lastTopName);
                 }
 
                 // Runs after the top swap, so the chosen pants are activated even when they were

@@ -8,7 +8,7 @@ public class FriendToInvite : MonoBehaviour
     private Text nameText;
 
     private string number;
-    private string message = "Join me on Valnevio ! https://invite.example/sms";
+    internal const string message = "Join me on Valnevio ! https://invite.example/sms";
 
     public void Init(string _username, string _number)
     {

@@ -73,6 +73,8 @@ public class FriendsUpdater : MonoBehaviour {
         {
             StartUpdatePeriodically();
         }
+
+        PhoneContacts.Init();
     }
 
     void StartUpdatePeriodically()
@@ -89,11 +91,12 @@ public class FriendsUpdater : MonoBehaviour {
     void StopUpdatePeriodically()
     {
         stop = true;
-        // This also ends any pass in progress, so isUpdating is cleared by hand. OnEndUpdate is
-        // not raised for that pass.
+        // This also ends any pass in progress and the pictures queue, so isUpdating and
+        // isProcessing are cleared by hand. OnEndUpdate is not raised for that pass.
         StopAllCoroutines();
         isUpdatingPeriodically = false;
         isUpdating = false;
+        PPsManager.isProcessing = false;
     }
 
     void ResumeUpdatePeriodically()
@@ -155,6 +158,7 @@ public class FriendsUpdater : MonoBehaviour {
                 yield return new WaitForEndOfFrame();
             }
         }
+        CheckToAddAndRemove();
 
         if (OnEndUpdate != null)
         {

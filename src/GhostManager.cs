@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Shows the ghost, the avatar placeholder of the AR view, while nothing force-hides it. Hub
-/// rewrites forceHide every frame and Kudan tracking calls ForceHide. While the ghost is visible,
-/// every HideWhenGhost object is hidden.
+/// rewrites forceHide every frame, so tracking that KudanObjects stopped or paused keeps it hidden
+/// too. While the ghost is visible, every HideWhenGhost object is hidden.
 /// </summary>
 public class GhostManager : MonoBehaviour
 {
@@ -42,7 +42,7 @@ public class GhostManager : MonoBehaviour
 
     static void Apply()
     {
-        ghostIsVisible = !forceHide && ghost != null;
+        ghostIsVisible = !forceHide && ghost != null && KudanObjects.isTracking && !KudanObjects.isPaused;
         if (ghost != null && ghost.activeSelf != ghostIsVisible)
         {
             ghost.SetActive(ghostIsVisible);

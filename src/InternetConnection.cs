@@ -179,6 +179,7 @@ public class InternetConnection : MonoBehaviour
             currentTry = 1;
         }
 
+        wasConnected = connected;
         init = true;
 
         // Waits one period before handing over to the periodic loop.

@@ -61,13 +61,13 @@ public class KudanCameraTexture : MonoBehaviour
 
         if (textureRatio > canvasRatio)
         {
-            newSize.x = (textureRatio) * cSize.x;
+            newSize.x = (textureRatio) * cSize.y;
             newSize.y = cSize.y;
         }
         else
         {
             newSize.x = cSize.x;
-            newSize.y = (cSize.y / textureRatio);
+            newSize.y = (cSize.x / textureRatio);
 
         }
 

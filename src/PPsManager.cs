@@ -145,6 +145,8 @@ public static class PPsManager
                     
                     if(!exist.Contains(idString))
                         exist.Add(idString);
+                    updateDates[idString] = AzureDatabase.CustomizationUtilities.customizationFromId[idString].updateDate;
+                    WriteInPlayerPrefs();
                 }
             }
         }

@@ -188,7 +188,7 @@ public class PhoneContacts : MonoBehaviour
                 }
                 else if(phoneNumber.Length == 10)
                 {
-                    if(phoneNumber[1] == '6' || phoneNumber[1] == '6')
+                    if(phoneNumber[1] == '6' || phoneNumber[1] == '7')
                     {
                         result = "0033" + phoneNumber.Remove(0, 1);
                     }

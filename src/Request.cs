@@ -15,6 +15,8 @@ public class Request : MonoBehaviour
 
     private bool init;
 
+    private static bool busy;
+
     public void Init()
     {
         init = true;
@@ -35,7 +37,6 @@ public class Request : MonoBehaviour
         Friends.AddFriend(sender);
         FriendsUpdater.FriendToAdd(sender);
         Friends.SaveInPlayerPrefs();
-        Drop();
 
         FriendsList friendsList = FindObjectOfType<FriendsList>();
         if (friendsList != null)
@@ -43,20 +44,35 @@ public class Request : MonoBehaviour
             friendsList.UpdateFriendsList();
         }
 
-        // The row is gone, so the backend calls run on the lasting AzureService.
-        AzureService.instance.StartCoroutine(AcceptOnAzure(Temp.me.id, sender.id));
+        Drop();
+        // The row goes at the end of the frame, so the backend calls run on the manager, which
+        // outlives its rows.
+        GetComponentInParent<FriendRequestManager>().StartCoroutine(OnAzure(Temp.me.id, sender.id, true));
     }
 
     public void Decline()
     {
         Drop();
-        AzureService.instance.StartCoroutine(AzureDatabase.FriendRequestUtilities.DeleteFriendRequest(Temp.me.id, sender.id));
+        GetComponentInParent<FriendRequestManager>().StartCoroutine(OnAzure(Temp.me.id, sender.id, false));
     }
 
-    static IEnumerator AcceptOnAzure(string myId, string senderId)
+    /// <summary>
+    /// DeleteFriendRequest reads its lookup from a static field a frame after making it, so the
+    /// requests are handled one at a time.
+    /// </summary>
+    static IEnumerator OnAzure(string myId, string senderId, bool accept)
     {
-        yield return AzureDatabase.FriendshipUtilities.InsertFriendship(myId, senderId);
+        while (busy)
+        {
+            yield return null;
+        }
+        busy = true;
+        if (accept)
+        {
+            yield return AzureDatabase.FriendshipUtilities.InsertFriendship(myId, senderId);
+        }
         yield return AzureDatabase.FriendRequestUtilities.DeleteFriendRequest(myId, senderId);
+        busy = false;
     }
 
     void Drop()

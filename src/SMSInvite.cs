@@ -9,15 +9,10 @@ public static class SMSInvite
     public delegate void SMSInviteSentAction();
     public static event SMSInviteSentAction SMSInviteSent;
 
-    private static string message = "Join me on Valnevio ! https://invite.example/sms";
-
     public static void _SendInvite()
     {
-        // Escaped as FriendToInvite does, so spaces or ampersands cannot break the sms URL.
-        string url = "sms:?body=" + Uri.EscapeDataString(message);
-
-        ValnevioAmplitude.SmsInvite();
-        Application.OpenURL(url);
+        // The same escaped body as FriendToInvite sends.
+        Application.OpenURL("sms:?body=" + Uri.EscapeDataString(FriendToInvite.message));
         if (SMSInviteSent != null)
             SMSInviteSent();
     }

@@ -5,18 +5,23 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Turns the screen landscape once the AR scene is active. switchDone stays false until then.
 /// </summary>
-public static class SwitchToLandscape
+public class SwitchToLandscape : MonoBehaviour
 {
     public static bool switchDone;
 
+    /// <summary>
+    /// The wait runs on an object of its own kept across the scene load, since the caller's scene
+    /// goes away.
+    /// </summary>
     public static void StartSwitch()
     {
         switchDone = false;
-        // AutoLogin destroys itself on the new scene, so the wait runs on the lasting AzureService.
-        AzureService.instance.StartCoroutine(Switch());
+        GameObject host = new GameObject("SwitchToLandscape");
+        DontDestroyOnLoad(host);
+        host.AddComponent<SwitchToLandscape>();
     }
 
-    static IEnumerator Switch()
+    IEnumerator Start()
     {
         while (SceneManager.GetActiveScene().name != "AR")
         {
@@ -24,5 +29,6 @@ public static class SwitchToLandscape
         }
         Screen.orientation = ScreenOrientation.LandscapeLeft;
         switchDone = true;
+        Destroy(gameObject);
     }
 }

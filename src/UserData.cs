@@ -96,6 +96,7 @@ public class UserData
     /// </summary>
     public Texture2D getPP()
     {
+        PPsManager.StartUpdatePP(id);
         if (File.Exists(Application.persistentDataPath + "/" + id + ".jpg"))
         {
             Texture2D filePP = new Texture2D(128, 128);

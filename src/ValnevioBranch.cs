@@ -5,6 +5,8 @@ using UnityEngine;
 /// </summary>
 public static class ValnevioBranch
 {
+    private static readonly string shareText = IOSCapture.shareText;
+
     public static void SetIdentity(string id)
     {
         Branch.setIdentity(id);
@@ -16,12 +18,11 @@ public static class ValnevioBranch
     /// </summary>
     public static void SetShareText(PreVisualisation.MediaType mediaType)
     {
-        string text = mediaType == PreVisualisation.MediaType.VIDEO ?
-            "Check out my video made with Valnevio !" : "Check out my photo made with Valnevio !";
+        string text = shareText;
         IOSCapture.shareText = text;
 
         BranchUniversalObject universalObject = new BranchUniversalObject();
-        universalObject.canonicalIdentifier = "gab/" + Temp.me.id;
+        universalObject.canonicalIdentifier = "gab/" + Temp.me.id + "/" + mediaType;
         universalObject.title = text;
 
         BranchLinkProperties linkProperties = new BranchLinkProperties();

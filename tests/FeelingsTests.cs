@@ -1,0 +1,302 @@
+using System;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static FeelingsScene;
+
+public class FeelingsTests
+{
+	static string Labels(int page) => string.Join(",", Book.transform.GetChild(page).GetComponentsInChildren<Text>().Select(t => t.text));
+
+	static void AtPage(int page)
+	{
+		Engine.RunFrames(60);
+		Assert.Equal(25 - page * 320, Book.transform.localPosition.x);
+		Assert.Same(Selected, Indicators.GetChild(page).GetComponent<Image>().sprite);
+	}
+
+	static void Swipe(float dx)
+	{
+		Input.touches = new Touch[1];
+		Book.transform.localPosition += new Vector3(dx, 0, 0);
+		Engine.Frame();
+		Input.touches = new Touch[0];
+		Engine.Frame();
+	}
+
+	[Fact]
+	public void BookHasTrophiesThenNewModelsFirstStartsOnPageOneAndSnapsOnSwipes()
+	{
+		World.Fresh();
+		Build();
+		Assert.Equal(3, Indicators.childCount);
+		Assert.Equal("Star,Wave,Dance,Sun,Hug", Labels(0));
+		Assert.Equal("Sad,Happy,Angry,Love", Labels(1));
+		Assert.Equal("Laugh,Cry", Labels(2));
+		AtPage(1);
+		Swipe(-60);
+		AtPage(2);
+		Swipe(-60);
+		AtPage(2);
+		Swipe(60);
+		AtPage(1);
+	}
+
+	[Fact]
+	public void FocusClosestRoundsToTheNearestPageAndClamps()
+	{
+		World.Fresh();
+		Build();
+		foreach (var (x, page) in new[] { (-450, 1), (-500, 2), (-5000, 2), (400, 0) })
+		{
+			Book.transform.localPosition = new Vector3(x, 0, 0);
+			Book.FocusClosest();
+			AtPage(page);
+		}
+	}
+
+	[Fact]
+	public void AnUnlockedFeelingShowsInARForTheUserThenTheHubComesBack()
+	{
+		World.Fresh();
+		Build();
+		Temp.me.customization.gender = AvatarManagement.Gender.FEMALE;
+		Feeling("Happy").Select();
+		Engine.RunFrames(10);
+		GameObject holo = HologramManager.hologram;
+		Assert.True(holo.name == "Happy" && holo.activeInHierarchy && holo.transform.parent.name == "HologramSon");
+		Driver.transform.position = new Vector3(5, 0, 0);
+		Engine.Frame();
+		Assert.Equal(5, holo.transform.root.position.x);
+		AvatarManagement avatar = holo.GetComponentInChildren<AvatarManagement>();
+		Assert.Same(Temp.me, avatar.currentUser);
+		Assert.True(avatar.femaleParent.activeSelf && !avatar.maleParent.activeSelf);
+		Assert.True(!Book.gameObject.activeSelf && ArView.activeSelf && Hub.isHidden);
+		Assert.Equal(ModelsManager.models["Happy"].color, Background.color);
+		Assert.Same(ModelsManager.models["Happy"].icon, Icon.sprite);
+		Hub.ShowHub();
+		Assert.True(Book.gameObject.activeSelf && !ArView.activeSelf && !Hub.isHidden);
+	}
+
+	[Fact]
+	public void PlaceholderBecomesTheAvatarKeepingTransformControllersAndChildren()
+	{
+		World.Fresh();
+		Build();
+		Holo.SetHologram("Happy");
+		Engine.RunFrames(10);
+		AvatarManagement avatar = HologramManager.hologram.GetComponentInChildren<AvatarManagement>();
+		Assert.Equal("Avatar", avatar.name);
+		Assert.Equal(Vector3.up, avatar.transform.localPosition);
+		Assert.Equal("MaleFemale", avatar.maleParent.GetComponent<Animator>().runtimeAnimatorController.name + avatar.femaleParent.GetComponent<Animator>().runtimeAnimatorController.name);
+		Assert.True(avatar.GetComponent<Animator>().applyRootMotion);
+		Assert.Contains(avatar.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Hat") && t.parent == avatar.transform);
+		Assert.Empty(HologramManager.hologram.GetComponentsInChildren<LoadAvatarOnAwake>(true));
+		Assert.False(avatar.ghost);
+	}
+
+	[Fact]
+	public void TypingShowsTheBubbleAndEmptyOrResetTextHidesIt()
+	{
+		World.Fresh();
+		Build();
+		Feeling("Happy").Select();
+		Engine.RunFrames(10);
+		GameObject bubble = HologramManager.bubble;
+		Assert.False(bubble.activeSelf);
+		Type("Hello");
+		Assert.True(bubble.activeSelf && TextManager.HasText());
+		Assert.Equal("Hello", bubble.GetComponentInChildren<Text>().text);
+		Type("");
+		Assert.False(bubble.activeSelf);
+		Type("Hi");
+		Hub.ShowHub();
+		Assert.False(bubble.activeSelf || TextManager.HasText());
+		Assert.Equal("", Field.text + bubble.GetComponentInChildren<Text>(true).text);
+	}
+
+	static void Type(string text)
+	{
+		Field.text = text;
+		Typer.UpdateText();
+	}
+
+	[Fact]
+	public void GhostShowsInARUntilForceHiddenAndTheHologramCanFollowIt()
+	{
+		World.Fresh();
+		Build();
+		Feeling("Happy").Select();
+		Engine.RunFrames(10);
+		GameObject ghost = GhostManager.ghost;
+		Assert.True(ghost.GetComponent<AvatarManagement>().ghost);
+		Assert.True(ghost.activeSelf && !Lamp.activeSelf && !HideMe.activeSelf);
+		KudanObjects.StopTracking();
+		Engine.RunFrames(2);
+		Assert.True(!ghost.activeSelf && Lamp.activeSelf && HideMe.activeSelf);
+		KudanObjects.StartTracking();
+		Engine.RunFrames(2);
+		Assert.True(ghost.activeSelf && !HideMe.activeSelf);
+		Holo.FollowGhost(true);
+		Engine.RunFrames(2);
+		Follow follow = HologramManager.hologram.GetComponentInParent<Follow>();
+		Assert.True(follow.toFollow == ghost && !ghost.activeSelf);
+		Assert.Equal(0, HologramManager.hologram.GetComponentInChildren<Animator>().speed);
+		Holo.FollowGhost(false);
+		Engine.RunFrames(2);
+		Assert.True(follow.toFollow == Driver && ghost.activeSelf);
+
+		Hub.ShowHub();
+		Engine.RunFrames(2);
+		Assert.True(!ghost.activeSelf && HideMe.activeSelf && Lamp.activeSelf);
+	}
+
+	[Fact]
+	public void SetHologramIgnoresUnknownAndRepeatedModelsAndEndsOnTheNewOne()
+	{
+		World.Fresh();
+		Build();
+		Holo.SetHologram("Nope");
+		Assert.Null(HologramManager.hologram);
+		Holo.SetHologram("Happy");
+		Engine.RunFrames(10);
+		GameObject happy = HologramManager.hologram;
+		Animator anim = happy.GetComponentInChildren<Animator>();
+		anim.Play("Wave");
+		Holo.SetHologram("Happy");
+		Engine.RunFrames(10);
+		Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName("Wave"));
+		Holo.SetHologram("Sad");
+		Engine.Frame();
+		Holo.SetHologram("Angry");
+		Engine.RunFrames(10);
+		Transform son = happy.transform.parent;
+		Assert.Equal("Angry", son.GetComponentsInChildren<Transform>().Single(t => t.parent == son).name);
+		Assert.Equal(Vector3.one, HologramManager.hologram.transform.localScale);
+		Holo.SetHologram("Happy");
+		Engine.RunFrames(10);
+		Assert.True(happy == HologramManager.hologram && happy.GetComponentInChildren<ParticleSystem>().isPlaying);
+		Assert.Equal(Vector3.one, happy.transform.localScale);
+		Assert.False(anim.GetCurrentAnimatorStateInfo(0).IsName("Wave"));
+	}
+
+	static bool Unlocked(string model) => ModelsManager.models[model].unlocked;
+
+	static bool Locked(string model) => Feeling(model).transform.GetChild(1).gameObject.activeSelf;
+
+	static Button Hint(string model)
+	{
+		Feeling(model).Select();
+		Popup(out Button go);
+		return go;
+	}
+
+	[Fact]
+	public void TrophiesStartLockedOrSavedAndRateOrInviteUnlockWhenBackWithin60s()
+	{
+		World.Fresh();
+		PlayerPrefs.SetInt("TrophyDays", 1);
+		Build();
+		Assert.All(new[] { "Star", "Wave", "Dance", "Sun", "Hug" }, m => Assert.True(ModelsManager.models[m].isTrophy && Unlocked(m) == (m == "Sun") && Locked(m) != (m == "Sun")));
+		Feeling("Star").Select();
+		Assert.StartsWith("Rate ", Popup(out Button go));
+		Assert.Equal("GO", go.GetComponentInChildren<Text>().text);
+		Assert.Null(HologramManager.hologram);
+		go.onClick.Invoke();
+		Assert.Contains(Device.Log, l => l.StartsWith("OpenURL market://"));
+		Engine.SetField(TrophiesManager.trophyForModel["Star"], "startWaitingTime", DateTime.Now.AddSeconds(-61));
+		Engine.Focus(true);
+		Assert.False(Unlocked("Star"));
+		go.onClick.Invoke();
+		Engine.Focus(true);
+		Assert.Equal(1, PlayerPrefs.GetInt("TrophyRate"));
+		Engine.Frame();
+		Assert.True(!Locked("Star") && Feeling("Star").GetComponent<Text>().enabled);
+
+		Hint("Hug").onClick.Invoke();
+		Assert.Contains(Device.Log, l => l.StartsWith("OpenURL sms:?body="));
+		Assert.False(Unlocked("Hug"));
+		Engine.Focus(true);
+		Assert.True(Unlocked("Hug"));
+		Feeling("Sun").Select();
+		Assert.Equal("Sun", HologramManager.hologram.name);
+	}
+
+	[Fact]
+	public void UrlTrophyUnlocksOnItsUrlFromItsButtonOrAnOpenURL()
+	{
+		World.Fresh();
+		Build();
+		Add<OpenURL>(Obj("Other"), "url", "https://other.example").Open();
+		Engine.Focus(true);
+		Assert.False(Unlocked("Wave"));
+		Hint("Wave").onClick.Invoke();
+		Assert.Contains("OpenURL https://follow.example/us", Device.Log);
+		Engine.Focus(true);
+		Assert.True(Unlocked("Wave"));
+
+		World.Fresh();
+		Build();
+		Add<OpenURL>(Obj("Follow"), "url", "https://follow.example/us").Open();
+		Engine.Focus(true);
+		Assert.True(Unlocked("Wave"));
+	}
+
+	[Fact]
+	public void ShareTrophyCountsSharesToItsServicesWithTextAcrossStarts()
+	{
+		World.Fresh();
+		Build();
+		Feeling("Happy").Select();
+		Type("Hi");
+		Preview.ShareWithMessenger();
+		Type("");
+		Preview.ShareWithFacebook();
+		Type("Hi");
+		Preview.ShareWithFacebook();
+		Assert.Equal(1, PlayerPrefs.GetInt("TrophyShareFacebookTwitter"));
+		Engine.Focus(true);
+		Assert.False(Unlocked("Dance"));
+
+		World.Restart();
+		Build();
+		Feeling("Dance").Select();
+		Assert.EndsWith("(1 remaining)", Popup(out _));
+		Feeling("Happy").Select();
+		Type("Hi");
+		Preview.ShareWithTwitter();
+		Engine.Focus(true);
+		Assert.True(Unlocked("Dance"));
+		Assert.StartsWith("Congrats", Popup(out _));
+	}
+
+	[Fact]
+	public void DaysTrophyUnlocksOnConsecutiveDaysOnceLandscape()
+	{
+		int d = DateTime.Now.DayOfYear;
+		World.Fresh();
+		PlayerPrefs.SetString("UseDays", (d - 1) + ";");
+		Build();
+		SwitchToLandscape.StartSwitch();
+		Engine.RunFrames(5);
+		Assert.False(Unlocked("Sun"));
+		Assert.Equal((d - 1) + ";" + d + ";", PlayerPrefs.GetString("UseDays"));
+		Feeling("Sun").Select();
+		Assert.Equal("Come 3 days in a row to unlock this animation", Popup(out Button none));
+		Assert.Null(none);
+
+		World.Fresh();
+		PlayerPrefs.SetString("UseDays", (d - 2) + ";" + (d - 1) + ";");
+		Build();
+		Engine.RunFrames(5);
+		Assert.False(Unlocked("Sun"));
+		SwitchToLandscape.StartSwitch();
+		Engine.RunFrames(5);
+		Assert.True(Unlocked("Sun"));
+		Assert.StartsWith("Congrats", Popup(out Button go));
+		go.onClick.Invoke();
+		AtPage(0);
+	}
+}
