@@ -17,9 +17,13 @@ public class ChildrenVisibility : MonoBehaviour
 
     void SetChildrenActive(bool active)
     {
-        for (int i = 0; i < transform.childCount; i++)
+        // A snapshot, so a child that replaces itself when it wakes doesn't make the loop skip one.
+        foreach (Transform child in new System.Collections.Generic.List<Transform>(GetComponentsInChildren<Transform>(true)))
         {
-            transform.GetChild(i).gameObject.SetActive(active);
+            if (child.parent == transform)
+            {
+                child.gameObject.SetActive(active);
+            }
         }
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// <summary>The AR scene's objects the tracking, capture, preview and gab jobs use, for a logged-in user.</summary>
 public static class CaptureScene
 {
-	public static GameObject ArView, Arrow, Driver, Papa;
+	public static GameObject ArView, Arrow, Driver;
 	public static KudanTracker Tracker;
 	public static PreVisualisation Preview;
 	public static ScreenshotTaker Taker;

@@ -6,10 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-/// <summary>
-/// The AR scene's models, prefabs, trophies, hub with its feelings book (4 icons a page), hologram,
-/// bubble input, tracking and ghost (a placeholder in the hidden AR view), for the user Temp.me.
-/// </summary>
+/// <summary>The AR scene's objects the feelings jobs use; the book's pages hold 4 icons.</summary>
 public static class FeelingsScene
 {
 	public static FeelingBook Book;
@@ -25,8 +22,7 @@ public static class FeelingsScene
 	public static GameObject Obj(string name, GameObject parent = null)
 	{
 		GameObject go = new GameObject(name);
-		if (parent != null)
-			go.transform.SetParent(parent.transform, false);
+		go.transform.SetParent(parent?.transform, false);
 		return go;
 	}
 
@@ -40,6 +36,11 @@ public static class FeelingsScene
 
 	static Model Model(string name) => new Model { prefab = Engine.Prefab(name), icon = new Sprite(), color = Color.black, isNew = name == "Sad" };
 
+	static void Trophy<T>(GameObject parent, string name, string model, params object[] fields) where T : Trophy
+	{
+		Add<T>(Obj(name, parent), fields.Concat(new object[] { "trophyName", name, "model", Model(model) }).ToArray());
+	}
+
 	public static void Build()
 	{
 		SceneManager.LoadSceneAsync("AR");
@@ -49,7 +50,7 @@ public static class FeelingsScene
 		Driver = Obj("Driver");
 		Add<KudanObjects>(Obj("Kudan"), "kudanTracker", Add<KudanTracker>(Obj("Tracker")), "markerlessDriver", Driver, "arrow", Obj("Arrow"));
 
-		// Happy holds an avatar placeholder with its rigs' controllers, a hat and a root animator.
+		// Happy holds an avatar placeholder: rigs, a hat, an animator.
 		List<Model> models = new[] { "Happy", "Sad", "Angry", "Love", "Laugh", "Cry" }.Select(Model).ToList();
 		GameObject placeholder = Obj("Avatar", models[0].prefab);
 		placeholder.transform.localPosition = Vector3.up;
@@ -61,72 +62,63 @@ public static class FeelingsScene
 		Obj("Spark", models[0].prefab).AddComponent<ParticleSystem>();
 		Add<ModelsManager>(Obj("Models"), "serializedModels", models);
 		GameObject avatar = AvatarScene.BuildPrefab();
-		AvatarManagement am = avatar.GetComponent<AvatarManagement>();
-		am.maleParent.AddComponent<Animator>();
-		am.femaleParent.AddComponent<Animator>();
+		avatar.GetComponent<AvatarManagement>().maleParent.AddComponent<Animator>();
+		avatar.GetComponent<AvatarManagement>().femaleParent.AddComponent<Animator>();
 		Add<PrefabsManager>(Obj("Prefabs"), "_prefabs", new[] { avatar });
 
-		GameObject popup = Engine.Prefab("Popup");
-		Button button = Obj("Button", popup).AddComponent<Button>();
-		Obj("Label", button.gameObject).AddComponent<Text>();
-		Add<Popup>(popup, "text", popup.AddComponent<Text>(), "button", button);
-		GameObject trophies = Obj("Trophies");
-		Add<TrophyRate>(Obj("Rate", trophies), "trophyName", "Rate", "model", Model("Star"));
-		Add<TrophyUrl>(Obj("Url", trophies), "trophyName", "Url", "model", Model("Wave"), "url", "https://follow.example/us");
-		Add<TrophyShare>(Obj("Share", trophies), "trophyName", "Share", "model", Model("Dance"),
-			"services", new List<string> { "Facebook", "Twitter" }, "withText", true, "nbShares", 2);
-		Add<TrophyRetention>(Obj("Days", trophies), "trophyName", "Days", "model", Model("Sun"), "nbDays", 2);
-		Add<TrophyInvite>(Obj("Invite", trophies), "trophyName", "Invite", "model", Model("Hug"));
+		GameObject popup = Engine.Prefab("Popup"), trophies = Obj("Trophies");
+		Button button = Add<Button>(Obj("Button", popup));
+		Add<Text>(Obj("Label", button.gameObject));
+		Add<Popup>(popup, "text", Add<Text>(popup), "button", button);
+		Trophy<TrophyRate>(trophies, "Rate", "Star");
+		Trophy<TrophyUrl>(trophies, "Url", "Wave", "url", "https://follow.example/us");
+		Trophy<TrophyShare>(trophies, "Share", "Dance", "services", new List<string> { "Facebook", "Twitter" }, "withText", true, "nbShares", 2);
+		Trophy<TrophyRetention>(trophies, "Days", "Sun", "nbDays", 2);
+		Trophy<TrophyInvite>(trophies, "Invite", "Hug");
 		Add<TrophiesManager>(trophies, "popupPrefab", popup);
 
 		GameObject arParent = Obj("ARParent");
-		arParent.AddComponent<ChildrenVisibility>();
 		ArView = Obj("ARView", arParent);
-		Background = Obj("Background", arParent).AddComponent<Image>();
-		Icon = Obj("Icon", arParent).AddComponent<Image>();
+		Background = Add<Image>(Obj("Background", arParent));
+		Icon = Add<Image>(Obj("Icon", arParent));
 		GameObject ghost = Obj("Ghost", arParent);
 		ghost.SetActive(false);
 		Add<LoadAvatarOnAwake>(ghost, "isGhost", true);
-		arParent.GetComponent<ChildrenVisibility>().Hide();
+		Add<ChildrenVisibility>(arParent).Hide();
 		Preview = Add<PreVisualisation>(Obj("Preview"));
 		Add<AndroidSocialSharing>(Obj("Sharing"), "loadingPrefab", Engine.Prefab("Processing"));
 
-		GameObject hub = Obj("Hub");
-		hub.AddComponent<RectTransform>();
-		hub.AddComponent<Canvas>();
-		hub.AddComponent<Animator>();
-		hub.AddComponent<AnimPlayer>();
-		hub.AddComponent<ChildrenVisibility>();
+		GameObject hub = Obj("Hub"), book = Obj("Book", hub), page = Engine.Prefab("Page"), icon = Engine.Prefab("Icon");
+		Add<RectTransform>(hub);
+		Add<Canvas>(hub);
+		Add<Animator>(hub);
+		Add<AnimPlayer>(hub);
+		Add<ChildrenVisibility>(hub);
 		Add<Hub>(hub, "arParent", arParent, "preVisualisation", Preview, "feelingBackground", Background, "feelingIcon", Icon);
-		GameObject book = Obj("Book", hub);
-		book.AddComponent<RectTransform>();
+		Add<RectTransform>(book);
 		Add<GridLayoutGroup>(book, "cellSize", new Vector2(300, 500), "spacing", new Vector2(20, 0), "padding", new RectOffset { left = 50, right = 50 });
 		Indicators = Obj("Indicators", hub).transform;
-		GameObject page = Engine.Prefab("Page"), icon = Engine.Prefab("Icon");
-		page.AddComponent<RectTransform>().sizeDelta = new Vector2(240, 240);
+		Add<RectTransform>(page).sizeDelta = new Vector2(240, 240);
 		Add<GridLayoutGroup>(page, "spacing", new Vector2(20, 20));
 		Add<FeelingPage>(page, "feelingIconPrefab", icon);
-		Image image = icon.AddComponent<Image>();
-		Add<FeelingIcon>(icon, "iconImage", image, "labelImages", new[] { image }, "labelText", icon.AddComponent<Text>(),
+		Image image = Add<Image>(icon);
+		Add<FeelingIcon>(icon, "iconImage", image, "labelImages", new[] { image }, "labelText", Add<Text>(icon),
 			"newIndicator", Obj("New", icon), "lockIndicator", Obj("Lock", icon));
 		Book = Add<FeelingBook>(book, "feelingPagePrefab", page, "indicatorParent", Indicators,
 			"selectedIndicator", Selected, "notSelectedIndicator", new Sprite());
 
-		Lamp = Obj("Light");
 		GameObject bubble = Engine.Prefab("Bubble");
-		Obj("Text", bubble).AddComponent<Text>();
-		Holo = Add<HologramManager>(Obj("Holograms"), "bubblePrefab", bubble, "dirLight", Lamp);
-		Obj("Ghosts").AddComponent<GhostManager>();
-		HideMe = Obj("Hint");
-		HideMe.AddComponent<HideWhenGhost>();
-		Field = Obj("Input").AddComponent<InputField>();
-		Typer = Field.gameObject.AddComponent<TextManager>();
+		Add<Text>(Obj("Text", bubble));
+		Holo = Add<HologramManager>(Obj("Holograms"), "bubblePrefab", bubble, "dirLight", Lamp = Obj("Light"));
+		Add<GhostManager>(Obj("Ghosts"));
+		Add<HideWhenGhost>(HideMe = Obj("Hint"));
+		Typer = Add<TextManager>((Field = Add<InputField>(Obj("Input"))).gameObject);
 		Engine.RunFrames(2);
 	}
 
 	public static FeelingIcon Feeling(string name) => Book.GetComponentsInChildren<FeelingIcon>(true).First(i => i.GetComponent<Text>().text == name);
 
-	/// <summary>The last popup's text and, when its button shows, the button.</summary>
+	// The last popup's text, and its button while shown.
 	public static string Popup(out Button button)
 	{
 		Popup popup = Object.FindObjectsOfType<Popup>().Last();

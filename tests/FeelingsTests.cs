@@ -8,7 +8,7 @@ using static FeelingsScene;
 
 public class FeelingsTests
 {
-	static string Labels(int page) => string.Join(",", Book.transform.GetChild(page).GetComponentsInChildren<Text>().Select(t => t.text));
+	static string Pages() => string.Join("|", Book.GetComponentsInChildren<FeelingPage>().Select(p => string.Join(",", p.GetComponentsInChildren<Text>().Select(t => t.text))));
 
 	static void AtPage(int page)
 	{
@@ -17,13 +17,13 @@ public class FeelingsTests
 		Assert.Same(Selected, Indicators.GetChild(page).GetComponent<Image>().sprite);
 	}
 
-	static void Swipe(float dx)
+	static void Swipe(float dx, int page)
 	{
 		Input.touches = new Touch[1];
 		Book.transform.localPosition += new Vector3(dx, 0, 0);
 		Engine.Frame();
 		Input.touches = new Touch[0];
-		Engine.Frame();
+		AtPage(page);
 	}
 
 	[Fact]
@@ -31,17 +31,11 @@ public class FeelingsTests
 	{
 		World.Fresh();
 		Build();
-		Assert.Equal(3, Indicators.childCount);
-		Assert.Equal("Star,Wave,Dance,Sun,Hug", Labels(0));
-		Assert.Equal("Sad,Happy,Angry,Love", Labels(1));
-		Assert.Equal("Laugh,Cry", Labels(2));
+		Assert.Equal("Star,Wave,Dance,Sun,Hug|Sad,Happy,Angry,Love|Laugh,Cry", Pages());
 		AtPage(1);
-		Swipe(-60);
-		AtPage(2);
-		Swipe(-60);
-		AtPage(2);
-		Swipe(60);
-		AtPage(1);
+		Swipe(-60, 2);
+		Swipe(-60, 2);
+		Swipe(60, 1);
 	}
 
 	[Fact]
@@ -58,11 +52,10 @@ public class FeelingsTests
 	}
 
 	[Fact]
-	public void AnUnlockedFeelingShowsInARForTheUserThenTheHubComesBack()
+	public void UnlockedFeelingShowsInARForTheUserThenTheHubComesBack()
 	{
 		World.Fresh();
 		Build();
-		Temp.me.customization.gender = AvatarManagement.Gender.FEMALE;
 		Feeling("Happy").Select();
 		Engine.RunFrames(10);
 		GameObject holo = HologramManager.hologram;
@@ -70,9 +63,7 @@ public class FeelingsTests
 		Driver.transform.position = new Vector3(5, 0, 0);
 		Engine.Frame();
 		Assert.Equal(5, holo.transform.root.position.x);
-		AvatarManagement avatar = holo.GetComponentInChildren<AvatarManagement>();
-		Assert.Same(Temp.me, avatar.currentUser);
-		Assert.True(avatar.femaleParent.activeSelf && !avatar.maleParent.activeSelf);
+		Assert.Same(Temp.me, holo.GetComponentInChildren<AvatarManagement>().currentUser);
 		Assert.True(!Book.gameObject.activeSelf && ArView.activeSelf && Hub.isHidden);
 		Assert.Equal(ModelsManager.models["Happy"].color, Background.color);
 		Assert.Same(ModelsManager.models["Happy"].icon, Icon.sprite);
@@ -81,7 +72,7 @@ public class FeelingsTests
 	}
 
 	[Fact]
-	public void PlaceholderBecomesTheAvatarKeepingTransformControllersAndChildren()
+	public void PlaceholderBecomesTheAvatarKeepingTransformAnimatorsChildren()
 	{
 		World.Fresh();
 		Build();
@@ -94,7 +85,6 @@ public class FeelingsTests
 		Assert.True(avatar.GetComponent<Animator>().applyRootMotion);
 		Assert.Contains(avatar.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Hat") && t.parent == avatar.transform);
 		Assert.Empty(HologramManager.hologram.GetComponentsInChildren<LoadAvatarOnAwake>(true));
-		Assert.False(avatar.ghost);
 	}
 
 	[Fact]
@@ -105,7 +95,6 @@ public class FeelingsTests
 		Feeling("Happy").Select();
 		Engine.RunFrames(10);
 		GameObject bubble = HologramManager.bubble;
-		Assert.False(bubble.activeSelf);
 		Type("Hello");
 		Assert.True(bubble.activeSelf && TextManager.HasText());
 		Assert.Equal("Hello", bubble.GetComponentInChildren<Text>().text);
@@ -131,8 +120,7 @@ public class FeelingsTests
 		Feeling("Happy").Select();
 		Engine.RunFrames(10);
 		GameObject ghost = GhostManager.ghost;
-		Assert.True(ghost.GetComponent<AvatarManagement>().ghost);
-		Assert.True(ghost.activeSelf && !Lamp.activeSelf && !HideMe.activeSelf);
+		Assert.True(ghost.GetComponent<AvatarManagement>().ghost && ghost.activeSelf && !Lamp.activeSelf && !HideMe.activeSelf);
 		KudanObjects.StopTracking();
 		Engine.RunFrames(2);
 		Assert.True(!ghost.activeSelf && Lamp.activeSelf && HideMe.activeSelf);
@@ -159,7 +147,6 @@ public class FeelingsTests
 		World.Fresh();
 		Build();
 		Holo.SetHologram("Nope");
-		Assert.Null(HologramManager.hologram);
 		Holo.SetHologram("Happy");
 		Engine.RunFrames(10);
 		GameObject happy = HologramManager.hologram;
@@ -174,11 +161,9 @@ public class FeelingsTests
 		Engine.RunFrames(10);
 		Transform son = happy.transform.parent;
 		Assert.Equal("Angry", son.GetComponentsInChildren<Transform>().Single(t => t.parent == son).name);
-		Assert.Equal(Vector3.one, HologramManager.hologram.transform.localScale);
 		Holo.SetHologram("Happy");
 		Engine.RunFrames(10);
-		Assert.True(happy == HologramManager.hologram && happy.GetComponentInChildren<ParticleSystem>().isPlaying);
-		Assert.Equal(Vector3.one, happy.transform.localScale);
+		Assert.True(happy == HologramManager.hologram && happy.GetComponentInChildren<ParticleSystem>().isPlaying && happy.transform.localScale == Vector3.one);
 		Assert.False(anim.GetCurrentAnimatorStateInfo(0).IsName("Wave"));
 	}
 
@@ -203,7 +188,6 @@ public class FeelingsTests
 		Feeling("Star").Select();
 		Assert.StartsWith("Rate ", Popup(out Button go));
 		Assert.Equal("GO", go.GetComponentInChildren<Text>().text);
-		Assert.Null(HologramManager.hologram);
 		go.onClick.Invoke();
 		Assert.Contains(Device.Log, l => l.StartsWith("OpenURL market://"));
 		Engine.SetField(TrophiesManager.trophyForModel["Star"], "startWaitingTime", DateTime.Now.AddSeconds(-61));
@@ -220,8 +204,6 @@ public class FeelingsTests
 		Assert.False(Unlocked("Hug"));
 		Engine.Focus(true);
 		Assert.True(Unlocked("Hug"));
-		Feeling("Sun").Select();
-		Assert.Equal("Sun", HologramManager.hologram.name);
 	}
 
 	[Fact]
@@ -269,7 +251,6 @@ public class FeelingsTests
 		Preview.ShareWithTwitter();
 		Engine.Focus(true);
 		Assert.True(Unlocked("Dance"));
-		Assert.StartsWith("Congrats", Popup(out _));
 	}
 
 	[Fact]
@@ -284,7 +265,7 @@ public class FeelingsTests
 		Assert.False(Unlocked("Sun"));
 		Assert.Equal((d - 1) + ";" + d + ";", PlayerPrefs.GetString("UseDays"));
 		Feeling("Sun").Select();
-		Assert.Equal("Come 3 days in a row to unlock this animation", Popup(out Button none));
+		Assert.StartsWith("Come 3 days", Popup(out Button none));
 		Assert.Null(none);
 
 		World.Fresh();

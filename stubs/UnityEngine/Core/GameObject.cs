@@ -74,6 +74,7 @@ namespace UnityEngine
 				components[0] = t;
 				t.owner = this;
 				old.destroyed = true;
+				Engine.Register(t);
 				return t;
 			}
 			c.owner = this;

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Object, the base of every engine object (Unity's null rule, Destroy, Instantiate, Find).
-using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using StandIn;
@@ -62,12 +61,13 @@ namespace UnityEngine
 			return copy;
 		}
 
-		public static void Destroy(Object obj, float t = 0f)
+		/// <summary>Destroys obj at the end of the frame.</summary>
+		public static void Destroy(Object obj)
 		{
-			Engine.QueueDestroy(obj, t);
+			Engine.QueueDestroy(obj);
 		}
 
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false)
+		public static void DestroyImmediate(Object obj)
 		{
 			Engine.DestroyNow(obj);
 		}
@@ -93,17 +93,11 @@ namespace UnityEngine
 			return (T)Instantiate((Object)original);
 		}
 
+		/// <summary>The first live component of type T on an active object.</summary>
 		public static T FindObjectOfType<T>() where T : Object
 		{
-			return (T)FindObjectOfType(typeof(T));
-		}
-
-		public static Object FindObjectOfType(Type type)
-		{
-			foreach (Component c in Engine.LiveComponents())
-				if (type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy)
-					return c;
-			return null;
+			T[] found = FindObjectsOfType<T>();
+			return found.Length > 0 ? found[0] : null;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object
