@@ -15,8 +15,6 @@ public class Request : MonoBehaviour
 
     private bool init;
 
-    private static bool busy;
-
     public void Init()
     {
         init = true;
@@ -56,23 +54,13 @@ public class Request : MonoBehaviour
         GetComponentInParent<FriendRequestManager>().StartCoroutine(OnAzure(Temp.me.id, sender.id, false));
     }
 
-    /// <summary>
-    /// DeleteFriendRequest reads its lookup from a static field a frame after making it, so the
-    /// requests are handled one at a time.
-    /// </summary>
     static IEnumerator OnAzure(string myId, string senderId, bool accept)
     {
-        while (busy)
-        {
-            yield return null;
-        }
-        busy = true;
         if (accept)
         {
             yield return AzureDatabase.FriendshipUtilities.InsertFriendship(myId, senderId);
         }
         yield return AzureDatabase.FriendRequestUtilities.DeleteFriendRequest(myId, senderId);
-        busy = false;
     }
 
     void Drop()

@@ -2,6 +2,7 @@ using Kudan.AR;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
+using static World;
 
 /// <summary>The AR scene's objects the tracking, capture, preview and gab jobs use, for a logged-in user.</summary>
 public static class CaptureScene
@@ -12,22 +13,6 @@ public static class CaptureScene
 	public static ScreenshotTaker Taker;
 	public static MeshRenderer Invisible;
 	public static Material Visible = new Material();
-
-	public static GameObject Obj(string name, GameObject parent = null)
-	{
-		GameObject go = new GameObject(name);
-		if (parent != null)
-			go.transform.SetParent(parent.transform, false);
-		return go;
-	}
-
-	public static T Add<T>(GameObject go, params object[] fields) where T : Component
-	{
-		T c = go.AddComponent<T>();
-		for (int i = 0; i < fields.Length; i += 2)
-			Engine.SetField(c, (string)fields[i], fields[i + 1]);
-		return c;
-	}
 
 	public static void Build()
 	{

@@ -5,6 +5,7 @@ using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static World;
 
 /// <summary>The AR scene's objects the feelings jobs use; the book's pages hold 4 icons.</summary>
 public static class FeelingsScene
@@ -18,21 +19,6 @@ public static class FeelingsScene
 	public static TextManager Typer;
 	public static HologramManager Holo;
 	public static PreVisualisation Preview;
-
-	public static GameObject Obj(string name, GameObject parent = null)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent?.transform, false);
-		return go;
-	}
-
-	public static T Add<T>(GameObject go, params object[] fields) where T : Component
-	{
-		T c = go.AddComponent<T>();
-		for (int i = 0; i < fields.Length; i += 2)
-			Engine.SetField(c, (string)fields[i], fields[i + 1]);
-		return c;
-	}
 
 	static Model Model(string name) => new Model { prefab = Engine.Prefab(name), icon = new Sprite(), color = Color.black, isNew = name == "Sad" };
 

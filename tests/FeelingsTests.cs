@@ -4,6 +4,7 @@ using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static World;
 using static FeelingsScene;
 
 public class FeelingsTests

@@ -96,16 +96,33 @@ public static class World
 		}
 	}
 
-	/// <summary>Adds a component on an inactive object, sets its serialized fields, then wakes it.</summary>
-	public static T Add<T>(string name, params object[] fields) where T : Component
+	public static GameObject Obj(string name, GameObject parent = null)
 	{
 		GameObject go = new GameObject(name);
-		go.SetActive(false);
+		if (parent != null)
+		{
+			go.transform.SetParent(parent.transform, false);
+		}
+		return go;
+	}
+
+	/// <summary>Adds a component and sets its serialized fields (name, value, …).</summary>
+	public static T Add<T>(GameObject go, params object[] fields) where T : Component
+	{
 		T component = go.AddComponent<T>();
 		for (int i = 0; i < fields.Length; i += 2)
 		{
 			Engine.SetField(component, (string)fields[i], fields[i + 1]);
 		}
+		return component;
+	}
+
+	/// <summary>Adds a component on an inactive object, sets its serialized fields, then wakes it.</summary>
+	public static T Add<T>(string name, params object[] fields) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		T component = Add<T>(go, fields);
 		go.SetActive(true);
 		return component;
 	}
