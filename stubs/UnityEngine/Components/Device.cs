@@ -48,7 +48,7 @@ namespace UnityEngine
 	/// <summary>A 1080x1920 portrait phone; a landscape orientation swaps width and height.</summary>
 	public static class Screen
 	{
-		static int w = 1080, h = 1920;
+		const int w = 1080, h = 1920;
 		public static float dpi = 420f;
 		public static ScreenOrientation orientation = ScreenOrientation.Portrait;
 
@@ -59,12 +59,6 @@ namespace UnityEngine
 
 		public static int width { get { return Landscape ? Math.Max(w, h) : Math.Min(w, h); } }
 		public static int height { get { return Landscape ? Math.Min(w, h) : Math.Max(w, h); } }
-
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			w = width;
-			h = height;
-		}
 	}
 
 	public static class SystemInfo
