@@ -91,11 +91,12 @@ public class FriendsUpdater : MonoBehaviour {
     void StopUpdatePeriodically()
     {
         stop = true;
-        // This also ends any pass in progress and the pictures queue, so isUpdating and
-        // isProcessing are cleared by hand. OnEndUpdate is not raised for that pass.
+        // This also ends any pass in progress, Friends.UpdateAll's included, and the pictures
+        // queue, so their flags are cleared by hand. OnEndUpdate is not raised for that pass.
         StopAllCoroutines();
         isUpdatingPeriodically = false;
         isUpdating = false;
+        Friends.isUpdating = false;
         PPsManager.isProcessing = false;
     }
 

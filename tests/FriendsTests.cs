@@ -55,6 +55,49 @@ public class FriendsTests
 	}
 
 	[Fact]
+	public void FailedFriendshipsReadKeepsFriendsAndPassesGoOn()
+	{
+		World.Fresh();
+		Login();
+		Pair("Friendship", A, B);
+		Pair("Friendship", C, A);
+		Updater();
+		Pass();
+		string url = Settings.BackendUrl;
+		Settings.BackendUrl = "http://127.0.0.1:1";
+		Pass();
+		Assert.Equal(new[] { B, C }, Ids(Friends.friends));
+		Settings.BackendUrl = url;
+		Pass();
+		Assert.Equal(new[] { B, C }, Ids(Friends.friends));
+	}
+
+	[Fact]
+	public void PassStoppedByConnectionLossLeavesNothingThatBlocksTheNextPass()
+	{
+		World.Fresh();
+		Login();
+		Pair("Friendship", A, B);
+		Pair("Friendship", C, A);
+		InternetConnection connection = World.Add<InternetConnection>("InternetConnection");
+		Updater();
+		Pass();
+		Assert.True(Engine.RunUntil(() => Friends.isUpdating));
+		string url = Settings.BackendUrl;
+		Settings.BackendUrl = "http://127.0.0.1:1";
+		int n = passes;
+		connection.StartCoroutine(connection.ForceCheck());
+		Engine.RunFrames(1);
+		Assert.False(InternetConnection.connected);
+		Assert.Equal(n, passes);
+
+		Settings.BackendUrl = url;
+		connection.StartCoroutine(connection.ForceCheck());
+		Pass();
+		Assert.Equal(new[] { B, C }, Ids(Friends.friends));
+	}
+
+	[Fact]
 	public void FriendsListRebuildsAfterPassAndRowDeletesFriendshipBothWays()
 	{
 		World.Fresh();

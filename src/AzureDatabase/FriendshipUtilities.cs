@@ -107,9 +107,12 @@ namespace AzureDatabase
             }
 
             List<string> friendsOfThePlayer = new List<string>();
-            // Unlike the request helpers, there is no null check before the loop, so a failed cast
-            // or empty result throws here.
+            // A failed read gives null, and then friendsOfId[id] keeps the last list read.
             Friendship[] friendshipResults = AzureDatabaseUtilities.filteredSelectionResult as Friendship[];
+            if (friendshipResults == null)
+            {
+                yield break;
+            }
             foreach (Friendship friendship in friendshipResults)
             {
                 if (friendship.firstuser == id)
