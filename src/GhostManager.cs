@@ -20,7 +20,7 @@ public class GhostManager : MonoBehaviour
     void Update()
     {
         // The ghost is the avatar LoadAvatarOnAwake made from an isGhost placeholder. It is found
-        // while active and kept once hidden.
+        // while active and then kept.
         if (ghost == null)
         {
             foreach (AvatarManagement avatar in FindObjectsOfType<AvatarManagement>())
@@ -43,9 +43,13 @@ public class GhostManager : MonoBehaviour
     static void Apply()
     {
         ghostIsVisible = !forceHide && ghost != null && KudanObjects.isTracking && !KudanObjects.isPaused;
-        if (ghost != null && ghost.activeSelf != ghostIsVisible)
+        if (ghost != null)
         {
-            ghost.SetActive(ghostIsVisible);
+            // Hidden by its renderers, so it stays active and a hologram can still follow it.
+            foreach (Renderer renderer in ghost.GetComponentsInChildren<Renderer>(true))
+            {
+                renderer.enabled = ghostIsVisible;
+            }
         }
 
         if (ghostIsVisible)

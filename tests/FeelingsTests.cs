@@ -113,6 +113,11 @@ public class FeelingsTests
 		Typer.UpdateText();
 	}
 
+	static bool Shows(GameObject ghost)
+	{
+		return ghost.activeInHierarchy && ghost.GetComponentsInChildren<Renderer>().Any(r => r.enabled);
+	}
+
 	[Fact]
 	public void GhostShowsInARUntilForceHiddenAndTheHologramCanFollowIt()
 	{
@@ -121,25 +126,29 @@ public class FeelingsTests
 		Feeling("Happy").Select();
 		Engine.RunFrames(10);
 		GameObject ghost = GhostManager.ghost;
-		Assert.True(ghost.GetComponent<AvatarManagement>().ghost && ghost.activeSelf && !Lamp.activeSelf && !HideMe.activeSelf);
+		Assert.True(ghost.GetComponent<AvatarManagement>().ghost && Shows(ghost) && !Lamp.activeSelf && !HideMe.activeSelf);
 		KudanObjects.StopTracking();
 		Engine.RunFrames(2);
-		Assert.True(!ghost.activeSelf && Lamp.activeSelf && HideMe.activeSelf);
+		Assert.True(!Shows(ghost) && Lamp.activeSelf && HideMe.activeSelf);
 		KudanObjects.StartTracking();
 		Engine.RunFrames(2);
-		Assert.True(ghost.activeSelf && !HideMe.activeSelf);
+		Assert.True(Shows(ghost) && !HideMe.activeSelf);
+		ghost.transform.position = new Vector3(2, 0, 6);
+		Driver.transform.position = new Vector3(-1, 0, 3);
 		Holo.FollowGhost(true);
-		Engine.RunFrames(2);
+		Engine.RunFrames(5);
 		Follow follow = HologramManager.hologram.GetComponentInParent<Follow>();
-		Assert.True(follow.toFollow == ghost && !ghost.activeSelf);
+		Assert.True(follow.toFollow == ghost && !Shows(ghost));
+		Assert.Equal(ghost.transform.position, follow.transform.position);
 		Assert.Equal(0, HologramManager.hologram.GetComponentInChildren<Animator>().speed);
 		Holo.FollowGhost(false);
 		Engine.RunFrames(2);
-		Assert.True(follow.toFollow == Driver && ghost.activeSelf);
+		Assert.True(follow.toFollow == Driver && Shows(ghost));
+		Assert.Equal(Driver.transform.position, follow.transform.position);
 
 		Hub.ShowHub();
 		Engine.RunFrames(2);
-		Assert.True(!ghost.activeSelf && HideMe.activeSelf && Lamp.activeSelf);
+		Assert.True(!Shows(ghost) && HideMe.activeSelf && Lamp.activeSelf);
 	}
 
 	[Fact]
