@@ -165,14 +165,10 @@ namespace AzureDatabase
 			yield return null;
 		}
 
-		/// <summary>
-		/// This flag is shared by all DeleteUserStats calls.
-		/// </summary>
-		static bool deleteDone = true;
 		// Delete
 		public static IEnumerator DeleteUserStats(string id)
 		{
-			deleteDone = false;
+			var deleteDone = false;
 			AzureDatabaseUtilities.DeleteEntryWithResult<UserStats> (id, (success) => 
 				{
 					deleteDone = true;
