@@ -163,12 +163,15 @@ public class LoginTests
 		World.Fresh();
 		Row("Users", "{\"id\":\"100000\",\"username\":\"cat\",\"phonenumber\":\"0622222222\"}");
 		Legacy("[{\"id\":\"42\",\"username\":\"bob\",\"firstname\":\"Bob\",\"lastname\":\"Ray\",\"phonenumber\":\"0611111111\",\"pushid\":\"p42\",\"customization\":\"" + Look + "\"},"
-			+ "{\"id\":\"43\",\"username\":\"cat\",\"phonenumber\":\"0622222222\"}]");
+			+ "{\"id\":\"43\",\"username\":\"cat\",\"phonenumber\":\"0622222222\"},"
+			+ "{\"id\":\"44\",\"username\":\"dan\",\"phonenumber\":\"06 33 33 33 33\",\"customization\":\"" + Look + "\"}]");
 		byte[] picture = { 0xFF, 0xD8, 1, 2, 3 };
 		File.WriteAllBytes(Path.Combine(World.BackendDir, "ovh", "pp", "42.jpg"), picture);
 
 		Run(UsersUtilities.GetUserOrImportFromOVH("0611111111"));
 		Run(UsersUtilities.GetUserOrImportFromOVH("0622222222"));
+		Run(UsersUtilities.GetUserOrImportFromOVH("06 33 33 33 33"));
+		Run(UsersUtilities.GetUserOrImportFromOVH("06 33 33 33 33"));
 
 		JsonNode row = Get("Users", "42");
 		Assert.Equal("bob Bob Ray 0611111111 p42", row["username"] + " " + row["firstname"] + " " + row["lastname"] + " " + row["phonenumber"] + " " + row["pushid"]);
@@ -177,6 +180,7 @@ public class LoginTests
 		Assert.Equal("F FTDress .90,.10,.10,1.00", look["gender"] + " " + look["top"] + " " + look["topColor"]);
 		Assert.Null(Get("Users", "43"));
 		Assert.Equal("100000", UsersUtilities.userFromPhone["0622222222"].id);
+		Assert.Equal("44", UsersUtilities.userFromPhone["0633333333"].id);
 	}
 
 	[Fact]

@@ -496,7 +496,7 @@ namespace AzureDatabase
                     Debug.Log("Azure InsertUser");
                     yield return InsertUser(user);
 
-                    userFromPhone.Add(user.id, user);
+                    userFromPhone[user.phonenumber] = user;
 
                     Debug.Log("OVH DlPP");
                     yield return OVHDatabase.OVHDatabaseUtilities.DlPP(user.id);
