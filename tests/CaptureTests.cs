@@ -280,6 +280,33 @@ public class CaptureTests
 		Gab("2", 48);
 		Assert.Equal(48, LoadGab(viewer).texture.width);
 		Assert.Equal(48, new FileInfo(Data("gabs/200.mp4")).Length);
+		// A newer gab whose download fails is fetched at the next look, not left stale.
+		Gab("3", 32);
+		File.Delete(Path.Combine(BackendDir, "blobs", "videos", "200.data"));
+		File.Delete(Path.Combine(BackendDir, "blobs", "videos", "200Min.data"));
+		LoadGab(viewer);
+		Gab("3", 32);
+		Assert.Equal(32, LoadGab(viewer).texture.width);
+		Assert.Equal(32, new FileInfo(Data("gabs/200.mp4")).Length);
+	}
+
+	[Fact]
+	public void AFriendWithoutAGabDoesNotStopAnothersLoadedAtOnce()
+	{
+		World.Fresh();
+		Build();
+		Gab("1", 64);
+		GabViewer[] viewers = new GabViewer[2];
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject go = Obj("Viewer" + i);
+			viewers[i] = Add<GabViewer>(go, "loadingPrefab", Engine.Prefab("Loading"), "rawImage", Add<RawImage>(Obj("Thumb", go)));
+		}
+		viewers[0].StartLoadingGab("200");
+		viewers[1].StartLoadingGab("201");
+		Engine.RunFrames(5);
+		Assert.Equal(64, viewers[0].GetComponentInChildren<RawImage>().texture.width);
+		Assert.Equal("1", PlayerPrefs.GetString("200updateDate"));
 	}
 
 	[Fact]

@@ -19,7 +19,7 @@ namespace AzureDatabase
 		public static Dictionary<string,string> miniaturePaths;
 		public static Dictionary<string,string> gabPaths;
 
-		static Gabs selectedGab = null;
+		static Dictionary<string, Gabs> selectedGabs = new Dictionary<string, Gabs> ();
 
 		// Upload gab
 		public static IEnumerator UploadGab(MonoBehaviour coroutineHost)
@@ -132,6 +132,7 @@ namespace AzureDatabase
 				gabPaths.Add (id, string.Empty);
 
 			yield return SelectGab (id);
+			var selectedGab = selectedGabs [id];
 
 			// A missing row or an empty updateDate leaves the cached paths unset.
 			if (selectedGab == null || string.IsNullOrEmpty (selectedGab.updateDate)) {
@@ -149,8 +150,12 @@ namespace AzureDatabase
 			}
 			else {
 				// The video download is not awaited. The date is stored once the thumbnail step
-				// ends, even if a download failed. In that case a missing file fails the check
-				// above next time, and both are fetched again.
+				// ends, even if a download failed. The old files are removed first, so in that
+				// case a missing file fails the check above next time, and both are fetched again.
+				if (File.Exists (Application.persistentDataPath + "/miniatures/" + id + ".jpg"))
+					File.Delete (Application.persistentDataPath + "/miniatures/" + id + ".jpg");
+				if (File.Exists (Application.persistentDataPath + "/gabs/" + id + ".mp4"))
+					File.Delete (Application.persistentDataPath + "/gabs/" + id + ".mp4");
 				coroutineHost.StartCoroutine (DownloadGab(id));
 				yield return DownloadMin (id);
 				PlayerPrefs.SetString (id + "updateDate", selectedGab.updateDate);
@@ -204,8 +209,9 @@ namespace AzureDatabase
 		public static IEnumerator InsertOrUpdateGab(string id, DateTime dateTime)
 		{
 			yield return SelectGab (id);
+			var selectedGab = selectedGabs [id];
 
-			// selectedGab is the shared static field just set by SelectGab.
+			// selectedGab is the row SelectGab just read for this id.
 			if (selectedGab == null)
 				yield return InsertGab (id, dateTime);
 			else
@@ -285,12 +291,12 @@ namespace AzureDatabase
 			var selectDone = false;
 			// Cleared first so that a select returning no row reads as absent instead of showing
 			// the previous result.
-			selectedGab = null;
+			selectedGabs [id] = null;
 
 			AzureDatabaseUtilities.SelectByIDWithResult<Gabs> (id, (result) => 
 				{
 					selectDone = true;
-					selectedGab = result;
+					selectedGabs [id] = result;
 				});
 
 			while (!selectDone)
