@@ -78,6 +78,13 @@ public class CustomizationUpdater : MonoBehaviour
         ValnevioAmplitude.SetGender(user.customization.gender);
         // The local copy is written only after the remote insert or update has returned.
         user.customization.WriteInPlayerPrefs(user.id + "Customization");
+        // A queued user leaves the stored queue only once the row is saved, so a save cut short
+        // is sent again at the next connection or start.
+        if (CustomizationUtilities.saved && toSave.Remove(user))
+        {
+            WriteToSaveInPlayerPrefs();
+        }
+        isSaving[user.id] = false;
     }
     public void AddUserToSave(UserData user)
     {
@@ -94,10 +101,7 @@ public class CustomizationUpdater : MonoBehaviour
         {
             StartSaveCustomization(user);
         }
-        // The started coroutines keep their own user references, so clearing the list does not
-        // stop them; the stored queue is then rewritten as empty.
-        toSave.Clear();
-        WriteToSaveInPlayerPrefs();
+        // Each save takes its user off the queue when it succeeds.
     }
     private void WriteToSaveInPlayerPrefs()
     {

@@ -106,6 +106,10 @@ public class AvatarTests
 		Assert.True(colors.MSkinColorsParent.activeSelf);
 		am.customizationManager.ChangeSkinColor(Blue);
 		Assert.Equal(Blue, am.customizationManager.skinMaterial.color);
+		// Without skin palettes the swatches are still rebuilt.
+		colors.MSkinColorsParent = colors.FSkinColorsParent = null;
+		Tap(am.haircutsList, "MHLong");
+		Assert.Equal(2, colors.colorList.transform.childCount);
 
 		am.SetAsFemale();
 		Assert.Equal(AvatarManagement.Gender.FEMALE, c.gender);
@@ -141,6 +145,15 @@ public class AvatarTests
 		Assert.Equal(Id + ",", PlayerPrefs.GetString("UsersToSave"));
 	}
 
+	static CustomizationUpdater Reopen(string backend)
+	{
+		World.Restart();
+		Settings.BackendUrl = backend ?? Settings.BackendUrl;
+		Temp.me.id = Id;
+		Temp.me.LoadCustomizationFromPlayerPrefs();
+		return Services();
+	}
+
 	[Fact]
 	public void SavingOfflineWaitsForTheConnectionOrTheNextStart()
 	{
@@ -150,16 +163,17 @@ public class AvatarTests
 		string url = Settings.BackendUrl;
 		SaveOffline(am, "MHLong");
 		Settings.BackendUrl = url;
-		Assert.True(Engine.RunUntil(() => Row()?.Contains("MHLong") == true));
-		Assert.Equal("", PlayerPrefs.GetString("UsersToSave"));
+		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetString("UsersToSave") == ""));
+		Assert.Contains("MHLong", Row());
 
 		SaveOffline(am, "MHCourt");
-		World.Restart();
-		Temp.me.id = Id;
-		Temp.me.LoadCustomizationFromPlayerPrefs();
-		Services();
-		Assert.True(Engine.RunUntil(() => Row()?.Contains("MHCourt") == true));
-		Assert.Equal("", PlayerPrefs.GetString("UsersToSave"));
+		// A start whose save fails keeps the queue for the next start.
+		CustomizationUpdater updater = Reopen("http://127.0.0.1:1");
+		Assert.True(Engine.RunUntil(() => !updater.isSaving[Id]));
+		Assert.Equal(Id + ",", PlayerPrefs.GetString("UsersToSave"));
+		Reopen(null);
+		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetString("UsersToSave") == ""));
+		Assert.Contains("MHCourt", Row());
 	}
 
 	[Fact]

@@ -17,6 +17,11 @@ namespace AzureDatabase
 		/// </summary>
 		static Customization selectedCustomization = null;
 
+		/// <summary>
+		/// Whether the last insert or update of a row succeeded.
+		/// </summary>
+		public static bool saved = false;
+
 		// Get: always asks the database, so the update date read afterwards is the stored one
 		public static IEnumerator GetCustomization(string id)
 		{
@@ -100,6 +105,7 @@ namespace AzureDatabase
 
 			AzureDatabaseUtilities.InsertEntryWithResult<Customization> (customization, (success) => 
 				{
+					saved = success;
 					insertDone = true;
 				});
 
@@ -125,6 +131,7 @@ namespace AzureDatabase
 
 				AzureDatabaseUtilities.UpdateEntryWithResult<Customization> (customization, (success) => 
 					{
+						saved = success;
 						updateDone = true;
 					});
 
