@@ -207,11 +207,13 @@ public class CustomColors : MonoBehaviour {
 
 	public void HideColors()
 	{
-		// Only colorList is checked here, yet both skin palettes are also switched off.
+		// The skin palettes may be left unassigned, as DisplaySkinColors allows.
 		if (colorList != null) 
 		{
-			MSkinColorsParent.SetActive (false);
-			FSkinColorsParent.SetActive (false);
+			if (MSkinColorsParent != null)
+				MSkinColorsParent.SetActive (false);
+			if (FSkinColorsParent != null)
+				FSkinColorsParent.SetActive (false);
 			int childCount = colorList.transform.childCount;
 			for (int i = 0; i < childCount; i++) {
 				// Always takes child 0 with the count read beforehand: DestroyImmediate removes
