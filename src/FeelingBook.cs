@@ -83,7 +83,8 @@ public partial class FeelingBook : MonoBehaviour
         // The trophy page is always index 0, even when it has no models.
         firstFeelingPage.GetComponent<FeelingPage>().Init(trophyModels);
 
-        while (allModels.Count > 0)
+        // New models alone still make a page.
+        while (allModels.Count > 0 || pageModels.Count > 0)
         {
             GameObject feelingPage = Instantiate(feelingPagePrefab);
             feelingPage.transform.SetParent(transform);

@@ -83,7 +83,7 @@ public class FeelingIcon : MonoBehaviour
     /// </summary>
     void Update()
     {
-        if (lockIndicator.activeSelf && model.unlocked)
+        if (lockIndicator != null && lockIndicator.activeSelf && model.unlocked)
         {
             lockIndicator.SetActive(false);
             labelText.enabled = true;

@@ -103,9 +103,10 @@ public class LoadAvatarOnAwake : MonoBehaviour
 			if(!children.ContainsKey(parent.transform.GetChild(i).gameObject.name))
 				children.Add(parent.transform.GetChild(i).gameObject.name, parent.transform.GetChild(i).gameObject);
 			else{
-				// A duplicate name gets 'b' added to the child's own name, so two "Hand" children
-				// become "Hand" and "Handb".
-				parent.transform.GetChild(i).gameObject.name+='b';
+				// A duplicate name gets 'b' added to the child's own name until it is unique, so
+				// three "Hand" children become "Hand", "Handb" and "Handbb".
+				while(children.ContainsKey(parent.transform.GetChild(i).gameObject.name))
+					parent.transform.GetChild(i).gameObject.name+='b';
 				children.Add(parent.transform.GetChild(i).gameObject.name, parent.transform.GetChild(i).gameObject);
 			}
 		}

@@ -328,5 +328,8 @@ public class BehavioursTests
 		model.unlocked = true;
 		Engine.Frame();
 		Assert.True(!padlock.activeSelf && label.enabled);
+		// An icon without a lock indicator.
+		World.Add<FeelingIcon>("Bare", "iconImage", World.Add<Image>("Icon"), "labelImages", new Image[0], "labelText", World.Add<Text>("Label")).Init(model);
+		Assert.DoesNotContain("Exception", Output(Engine.Frame));
 	}
 }

@@ -20,15 +20,18 @@ public static class FeelingsScene
 	public static HologramManager Holo;
 	public static PreVisualisation Preview;
 
-	static Model Model(string name) => new Model { prefab = Engine.Prefab(name), icon = new Sprite(), color = Color.black, isNew = name == "Sad" };
+	static string NewModels;
+
+	static Model Model(string name) => new Model { prefab = Engine.Prefab(name), icon = new Sprite(), color = Color.black, isNew = NewModels.Split(' ').Contains(name) };
 
 	static void Trophy<T>(GameObject parent, string name, string model, params object[] fields) where T : Trophy
 	{
 		Add<T>(Obj(name, parent), fields.Concat(new object[] { "trophyName", name, "model", Model(model) }).ToArray());
 	}
 
-	public static void Build()
+	public static void Build(string newModels = "Sad")
 	{
+		NewModels = newModels;
 		SceneManager.LoadSceneAsync("AR");
 		Engine.Frame();
 		World.Add<AzureService>("AzureService");

@@ -37,6 +37,10 @@ public class FeelingsTests
 		Swipe(-60, 2);
 		Swipe(-60, 2);
 		Swipe(60, 1);
+
+		World.Fresh();
+		Build("Happy Sad Angry Love Laugh Cry");
+		Assert.Equal("Star,Wave,Dance,Sun,Hug|Happy,Sad,Angry,Love,Laugh,Cry", Pages());
 	}
 
 	[Fact]
@@ -77,6 +81,9 @@ public class FeelingsTests
 	{
 		World.Fresh();
 		Build();
+		GameObject placeholder = ModelsManager.models["Happy"].prefab.transform.GetChild(0).gameObject;
+		Obj("Hat", placeholder);
+		Obj("Hat", placeholder);
 		Holo.SetHologram("Happy");
 		Engine.RunFrames(10);
 		AvatarManagement avatar = HologramManager.hologram.GetComponentInChildren<AvatarManagement>();
@@ -84,7 +91,7 @@ public class FeelingsTests
 		Assert.Equal(Vector3.up, avatar.transform.localPosition);
 		Assert.Equal("MaleFemale", avatar.maleParent.GetComponent<Animator>().runtimeAnimatorController.name + avatar.femaleParent.GetComponent<Animator>().runtimeAnimatorController.name);
 		Assert.True(avatar.GetComponent<Animator>().applyRootMotion);
-		Assert.Contains(avatar.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Hat") && t.parent == avatar.transform);
+		Assert.Equal(3, avatar.GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("Hat") && t.parent == avatar.transform));
 		Assert.Empty(HologramManager.hologram.GetComponentsInChildren<LoadAvatarOnAwake>(true));
 	}
 
