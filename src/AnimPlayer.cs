@@ -100,7 +100,8 @@ public class AnimPlayer : MonoBehaviour
 		{
 			if(!GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("r" + name) || GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).normalizedTime > .99f)
 			{
-				animsDone.Add(name);
+				if(!animsDone.Contains(name))
+					animsDone.Add(name);
 				GetComponent<Animator>().Play(name, 0, 0);
 			}
 		}
