@@ -56,7 +56,11 @@ public class FriendIconsManager : MonoBehaviour {
             item.GetComponent<FriendIcon>().user = Friends.friends[i];
             item.GetComponent<FriendIcon>().Init();
         }
-        Select(0);
+        // With no friends there is no icon to select.
+        if (Friends.friends.Count > 0)
+        {
+            Select(0);
+        }
     }
 
     public void Select(int index)

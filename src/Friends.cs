@@ -41,7 +41,7 @@ public static class Friends {
             isUpdatingFriendRequests = true;
             isUpdatingSentFriendRequests = true;
             // The coroutines run on the host, so they end when its GameObject is deactivated or
-            // destroyed.
+            // destroyed; the host then clears isUpdating, as FriendsUpdater does on disable.
             coroutinesHost.StartCoroutine(UpdateFriends());
             coroutinesHost.StartCoroutine(UpdateFriendRequests());
             coroutinesHost.StartCoroutine(UpdateSentFriendRequests());

@@ -34,6 +34,7 @@ public class FriendsUpdater : MonoBehaviour {
     private bool stop = false;
     private bool isUpdatingPeriodically = false;
     private bool isUpdating = false;
+    private bool init = false;
     #endregion // PRIVATE
 
     #region FRIENDS LIST UPDATE
@@ -50,6 +51,7 @@ public class FriendsUpdater : MonoBehaviour {
 
         InternetConnection.OnInternetConnectionLoss += StopUpdatePeriodically;
         InternetConnection.OnInternetConnectionFound += ResumeUpdatePeriodically;
+        init = true;
 
         // To avoid problems
         toRemove = new List<UserData>();
@@ -98,6 +100,7 @@ public class FriendsUpdater : MonoBehaviour {
         isUpdating = false;
         Friends.isUpdating = false;
         PPsManager.isProcessing = false;
+        PPsManager.isUpdating = false;
     }
 
     void ResumeUpdatePeriodically()
@@ -235,13 +238,30 @@ public class FriendsUpdater : MonoBehaviour {
 
     #endregion // USERDATA LISTS
 
-    #region ON DISABLE/DESTROY
+    #region ON ENABLE/DISABLE/DESTROY
+
+    void OnEnable()
+    {
+        // Init subscribes the first time. A later enable subscribes again and, when online, starts
+        // again the passes that OnDisable stopped.
+        if (init)
+        {
+            InternetConnection.OnInternetConnectionLoss += StopUpdatePeriodically;
+            InternetConnection.OnInternetConnectionFound += ResumeUpdatePeriodically;
+            if (InternetConnection.connected)
+            {
+                StartUpdatePeriodically();
+            }
+        }
+    }
 
     void OnDisable()
     {
-        // Unsubscribed so the static events never call a disabled updater.
+        // Unsubscribed so the static events never call a disabled updater. The passes stop as on a
+        // connection loss, which clears their flags (a deactivation ends the coroutines anyway).
         InternetConnection.OnInternetConnectionLoss -= StopUpdatePeriodically;
         InternetConnection.OnInternetConnectionFound -= ResumeUpdatePeriodically;
+        StopUpdatePeriodically();
     }
 
     #endregion

@@ -40,6 +40,8 @@ public class InternetConnection : MonoBehaviour
 
     private int currentTry = 1;
 
+    private Coroutine checkPeriodically;
+
     /// <summary>
     /// One immediate check, which then starts the periodic loop.
     /// </summary>
@@ -122,6 +124,12 @@ public class InternetConnection : MonoBehaviour
                 currentTry = 1;
             }
 
+            if (!failed)
+            {
+                // A finished request is released too.
+                www.Dispose();
+            }
+
             // Updated after the events, so each event fires only on a change.
             wasConnected = connected;
             yield return new WaitForSeconds(checkFrenquency);
@@ -135,7 +143,10 @@ public class InternetConnection : MonoBehaviour
     /// </summary>
     public IEnumerator ForceCheck()
     {
-        StopCoroutine(CheckPeriodically());
+        if (checkPeriodically != null)
+        {
+            StopCoroutine(checkPeriodically);
+        }
 
         WWW www = new WWW(htmlToCheck);
 
@@ -185,7 +196,7 @@ public class InternetConnection : MonoBehaviour
         // Waits one period before handing over to the periodic loop.
         yield return new WaitForSeconds(checkFrenquency);
 
-        StartCoroutine(CheckPeriodically());
+        checkPeriodically = StartCoroutine(CheckPeriodically());
         yield return null;
     }
 }

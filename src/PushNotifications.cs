@@ -55,7 +55,7 @@ public class PushNotifications : MonoBehaviour
     /// </summary>
 	public static void GetIDs()
     {
-        // The flag stays true until OneSignal calls back. Only SaveIDs clears it.
+        // The flag stays true until OneSignal calls back, and SaveIDs clears it.
         getIdInProgress = true;
         OneSignal.IdsAvailable(SaveIDs);
     }
@@ -89,6 +89,7 @@ public class PushNotifications : MonoBehaviour
     {
         Temp.me.onesignalid = onesignalid;
         Temp.me.pushid = pushid;
+        getIdInProgress = false;
         
         // Sends the new OneSignal and push IDs together with the stored user and device IDs.
         yield return UsersUtilities.UpdateIDs(Temp.me.id, Temp.me.deviceid, Temp.me.onesignalid, Temp.me.pushid);

@@ -107,6 +107,7 @@ public class BehavioursTests
 		Assert.NotEmpty(Temp.me.onesignalid + Temp.me.pushid);
 
 		PushNotifications.GetIDsAndUpdate();
+		Assert.False(PushNotifications.getIdInProgress);
 		Engine.RunFrames(5);
 		string row = Http.Send("GET", "http://backend.example/tables/Users/100007").Text;
 		Assert.Contains("\"onesignalid\":\"" + Temp.me.onesignalid + "\"", row);

@@ -98,6 +98,38 @@ public class FriendsTests
 	}
 
 	[Fact]
+	public void UpdaterTurnedOffAndOnSyncsAgainMidPassOrOffline()
+	{
+		World.Fresh();
+		Login();
+		Pair("Friendship", A, B);
+		Http.Send("PUT", "https://storage.example/pps/" + C, new Texture2D(8, 8).EncodeToJPG(), "image/jpeg");
+		Post("Customization", "{\"id\":\"" + C + "\",\"updateDate\":\"2020-01-01 00:00:00\"}");
+		World.Add<InternetConnection>("InternetConnection");
+		GameObject updater = Updater().gameObject;
+		// Off while a pass waits on the backend and a picture downloads.
+		new UserData(B).getPP();
+		Assert.True(Engine.RunUntil(() => Friends.isUpdating && PPsManager.isUpdating));
+		updater.SetActive(false);
+		updater.SetActive(true);
+		Pass();
+		Assert.Equal(new[] { B }, Ids(Friends.friends));
+		new UserData(C).getPP();
+		Assert.True(Engine.RunUntil(() => File.Exists(Application.persistentDataPath + "/" + C + ".jpg"), 300));
+
+		// Off and on while offline: the connection's return resumes the passes.
+		string url = Settings.BackendUrl;
+		Settings.BackendUrl = "http://127.0.0.1:1";
+		Assert.True(Engine.RunUntil(() => !InternetConnection.connected));
+		updater.SetActive(false);
+		updater.SetActive(true);
+		Settings.BackendUrl = url;
+		Pair("Friendship", C, A);
+		Pass();
+		Assert.Equal(new[] { B, C }, Ids(Friends.friends));
+	}
+
+	[Fact]
 	public void FriendsListRebuildsAfterPassAndRowDeletesFriendshipBothWays()
 	{
 		World.Fresh();
@@ -217,6 +249,13 @@ public class FriendsTests
 
 		Friends.SaveInPlayerPrefs();
 		Assert.Equal("0,Bob;3,Ann;5,Zoe;", PlayerPrefs.GetString("Friends"));
+
+		// No friends left: no icon and nothing selected.
+		Friends.friends.Clear();
+		manager.SetActive(false);
+		manager.SetActive(true);
+		Assert.Equal(0, listTransform.childCount);
+		Assert.Equal(-1, icons.currentSelectedIndex);
 	}
 
 	[Fact]
