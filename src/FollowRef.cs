@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Mirrors refGO's pose, scaled by this object's scale at enable. Renderers and animators are on
+/// Mirrors refGO's pose, scaled by this object's scale at its first enable. Renderers and animators are on
 /// only while refGO is active.
 /// </summary>
 public class FollowRef : MonoBehaviour
@@ -18,8 +18,12 @@ public class FollowRef : MonoBehaviour
     {
         Reset();
         
-        // Read after Reset and uses x only: refGO scale 2 with initScale 0.5 gives 1.
-        initScale = transform.localScale.x;
+        // Read at the first enable only, after Reset, and uses x only: refGO scale 2 with
+        // initScale 0.5 gives 1. A later enable would read the scale Update already applied.
+        if (initScale == 0)
+        {
+            initScale = transform.localScale.x;
+        }
     }
 
     void Update()
@@ -27,17 +31,17 @@ public class FollowRef : MonoBehaviour
         isActive = refGO.activeInHierarchy;
         if (isActive)
         {
-            // On the frame refGO becomes active, the content faces the camera before its renderers
-            // and animators are switched on.
+			transform.position = refGO.transform.position;
+			transform.rotation = refGO.transform.rotation;
+			transform.localScale = refGO.transform.localScale * initScale;
+            // On the frame refGO becomes active, the content faces the camera from its new pose
+            // before its renderers and animators are switched on.
             if (!wasActive)
             {
                 LookAtCamera();
                 UpdateRenderers();
                 UpdateAnimators();
             }
-			transform.position = refGO.transform.position;
-			transform.rotation = refGO.transform.rotation;
-			transform.localScale = refGO.transform.localScale * initScale;
         }
         else if(wasActive)
         {

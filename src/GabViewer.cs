@@ -74,4 +74,13 @@ public class GabViewer : MonoBehaviour {
             Handheld.PlayFullScreenMovie("file://" + GabsUtility.gabPaths[currentid]);
         }
     }
+
+    void OnDestroy()
+    {
+        // The preview texture was made here, so it goes with the viewer.
+        if (texture != null)
+        {
+            Destroy(texture);
+        }
+    }
 }

@@ -109,10 +109,14 @@ public class HologramManager : MonoBehaviour
         {
             // Stopping first keeps the old coroutine from scaling objects the new transition also
             // drives. StopAllCoroutines also cancels any pending SetHologramDelayed or
-            // LightLookAtCamera.
+            // LightLookAtCamera, so an earlier model whose prefab arrives late doesn't come back.
             if (transitionInProgress)
             {
                 StopTransition();
+            }
+            else
+            {
+                StopAllCoroutines();
             }
 
             // A null user never overwrites lastUser.
@@ -276,7 +280,7 @@ public class HologramManager : MonoBehaviour
 
     /// <summary>
     /// Polls every frame with no timeout until the model is registered with a prefab.
-    /// StopAllCoroutines in StopTransition cancels it.
+    /// StopAllCoroutines in SetHologram cancels it when another model is chosen.
     /// </summary>
     private IEnumerator SetHologramDelayed(string modelName)
     {
@@ -528,8 +532,8 @@ public class HologramManager : MonoBehaviour
 
     void PauseAnimation()
     {
-        // Without true, only active components are found, so inactive children are neither paused
-        // nor resumed.
+        // Without true, only active components are found, so inactive children are not paused.
+        // Resuming includes inactive animators, so a model hidden while paused plays again.
         Animator[] animators = hologramParent.GetComponentsInChildren<Animator>();
         foreach (Animator anim in animators)
         {
@@ -545,7 +549,7 @@ public class HologramManager : MonoBehaviour
 
     void ResumeAnimation()
     {
-        Animator[] animators = hologramParent.GetComponentsInChildren<Animator>();
+        Animator[] animators = hologramParent.GetComponentsInChildren<Animator>(true);
         foreach (Animator anim in animators)
         {
             anim.speed = 1;

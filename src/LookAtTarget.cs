@@ -5,7 +5,8 @@ public class LookAtTarget : MonoBehaviour {
 
     [SerializeField]
     private Transform target;
-    private Vector3 lastTargetPosition = Vector3.zero;
+    // Null until the first turn, so a target at the origin is faced too.
+    private Vector3? lastTargetPosition;
 
 	void Update () {
         // Turns only when the target has moved, so a still target needs no LookAt call.

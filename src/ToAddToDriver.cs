@@ -49,6 +49,9 @@ public class ToAddToDriver : MonoBehaviour
 
     void OnDestroy()
     {
+        // Destroyed before Start, the children are still under this object and go with it.
+        if (children == null)
+            return;
         for (int i = 0; i < children.Length; i++)
             DestroyImmediate(children[i]);
     }

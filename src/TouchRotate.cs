@@ -10,8 +10,9 @@ public class TouchRotate : MonoBehaviour
     void Awake()
     {
         // Scales the speed by screen density, so the same finger travel turns the model equally on
-        // any screen. For example, 15 / 300 dpi gives 0.05 degrees per pixel.
-        moveSpeed = moveSpeed / Screen.dpi;
+        // any screen. For example, 15 / 300 dpi gives 0.05 degrees per pixel. An unknown density
+        // (0) counts as Android's baseline, 160 dpi.
+        moveSpeed = moveSpeed / (Screen.dpi > 0 ? Screen.dpi : 160f);
     }
     void Update()
     {

@@ -71,6 +71,11 @@ public class CaptureTests
 		Assert.Equal(new Vector3(1, 2, 3), shadow.transform.localPosition);
 		// A 640x480 camera image covers the 1920x1080 canvas.
 		Assert.Equal(new Vector2(1920, 1440), camImage.GetComponent<RectTransform>().sizeDelta);
+		// A new image wider than the portrait canvas covers it too, keeping its ratio.
+		Screen.orientation = ScreenOrientation.Portrait;
+		Tracker._background.material.mainTexture = new Texture2D(640, 480);
+		Engine.Frame();
+		Assert.Equal(new Vector2(2560, 1920), camImage.GetComponent<RectTransform>().sizeDelta);
 		tracking.StartTracking();
 		Engine.Frame();
 		Assert.Equal(new Vector3(0, 0, 200), Driver.transform.position);
@@ -130,6 +135,31 @@ public class CaptureTests
 		Engine.Frame();
 		Input.touches = new Touch[0];
 		Assert.Equal(345f, uiModel.transform.localEulerAngles.y, 3);
+	}
+
+	[Fact]
+	public void AFollowRefTakesItsRefsPoseFacingTheCameraAndKeepsItsScaleAcrossEnables()
+	{
+		World.Fresh();
+		Build();
+		GameObject target = Obj("Ref"), mirror = Obj("Mirror");
+		target.SetActive(false);
+		target.transform.position = new Vector3(0, 0, 100);
+		target.transform.localScale = Vector3.one * 2;
+		mirror.SetActive(false);
+		mirror.transform.position = new Vector3(100, 0, 0);
+		mirror.transform.localScale = Vector3.one * 0.5f;
+		Transform model = Obj("Model", mirror).transform;
+		Add<FollowRef>(mirror, "refGO", target);
+		mirror.SetActive(true);
+		Engine.Frame();
+		target.SetActive(true);
+		Engine.Frame();
+		Assert.Equal(new Vector3(0, 0, -1), model.forward);
+		mirror.SetActive(false);
+		mirror.SetActive(true);
+		Engine.Frame();
+		Assert.Equal(Vector3.one, mirror.transform.localScale);
 	}
 
 	[Fact]

@@ -140,11 +140,17 @@ public class FeelingsTests
 		Follow follow = HologramManager.hologram.GetComponentInParent<Follow>();
 		Assert.True(follow.toFollow == ghost && !Shows(ghost));
 		Assert.Equal(ghost.transform.position, follow.transform.position);
-		Assert.Equal(0, HologramManager.hologram.GetComponentInChildren<Animator>().speed);
+		Animator anim = HologramManager.hologram.GetComponentInChildren<Animator>();
+		Assert.Equal(0, anim.speed);
+		Holo.SetHologram("Sad");
+		Engine.RunFrames(10);
 		Holo.FollowGhost(false);
 		Engine.RunFrames(2);
 		Assert.True(follow.toFollow == Driver && Shows(ghost));
 		Assert.Equal(Driver.transform.position, follow.transform.position);
+		Holo.SetHologram("Happy");
+		Engine.RunFrames(10);
+		Assert.Equal(1, anim.speed);
 
 		Hub.ShowHub();
 		Engine.RunFrames(2);
@@ -175,6 +181,20 @@ public class FeelingsTests
 		Engine.RunFrames(10);
 		Assert.True(happy == HologramManager.hologram && happy.GetComponentInChildren<ParticleSystem>().isPlaying && happy.transform.localScale == Vector3.one);
 		Assert.False(anim.GetCurrentAnimatorStateInfo(0).IsName("Wave"));
+
+		// A model without its prefab yet shows Default; choosing another one drops the wait.
+		ModelsManager.models["Default"] = new Model { prefab = Engine.Prefab("Default") };
+		Holo.SetHologram("Default");
+		GameObject love = ModelsManager.models["Love"].prefab;
+		ModelsManager.models["Love"].prefab = null;
+		Holo.SetHologram("Love");
+		Engine.RunFrames(10);
+		Assert.Equal("Default", HologramManager.hologram.name);
+		Holo.SetHologram("Cry");
+		Engine.RunFrames(10);
+		ModelsManager.models["Love"].prefab = love;
+		Engine.RunFrames(10);
+		Assert.Equal("Cry", HologramManager.hologram.name);
 	}
 
 	static bool Unlocked(string model) => ModelsManager.models[model].unlocked;
